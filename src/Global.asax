@@ -1,0 +1,1 @@
+<%@ Application Inherits="VisionZeroRest.Global" Language="C#" %>

@@ -1,0 +1,81 @@
+// Stand-in for System.ServiceModel.Activation.ServiceRoute, which Mono lacks: it does the web HTTP
+// dispatch that WCF does for the service's [WebInvoke] methods. The factory is not used.
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization.Json;
+using System.ServiceModel.Web;
+using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.Routing;
+
+namespace System.ServiceModel.Activation
+{
+    public class ServiceRoute : Route, IRouteHandler, IHttpHandler
+    {
+        private readonly string routePrefix;
+        private readonly Type serviceType;
+
+        public ServiceRoute(string routePrefix, ServiceHostFactoryBase serviceHostFactory, Type serviceType)
+            : base(routePrefix + "/{*rest}", null)
+        {
+            this.routePrefix = routePrefix;
+            this.serviceType = serviceType;
+            RouteHandler = this;
+        }
+
+        public bool IsReusable => true;
+
+        public IHttpHandler GetHttpHandler(RequestContext requestContext) => this;
+
+        public void ProcessRequest(HttpContext context)
+        {
+            string rest = context.Request.AppRelativeCurrentExecutionFilePath.Substring(2 + routePrefix.Length).Trim('/');
+            foreach (MethodInfo method in serviceType.GetMethods())
+            {
+                WebInvokeAttribute invoke = method.GetCustomAttribute<WebInvokeAttribute>();
+                if (invoke == null || invoke.Method != context.Request.HttpMethod ||
+                    !string.Equals(invoke.UriTemplate.Split('?')[0].Trim('/'), rest, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
+                ParameterInfo[] parameters = method.GetParameters();
+                object[] args = new object[parameters.Length];
+                for (int i = 0; i < args.Length; i++)
+                {
+                    string key = Regex.Match(invoke.UriTemplate, @"(\w+)=\{" + parameters[i].Name + "}").Groups[1].Value;
+                    args[i] = parameters[i].ParameterType == typeof(Stream) ? context.Request.InputStream : (object)context.Request.QueryString[key];
+                }
+
+                OperationContext.Current = new OperationContext((IContextChannel)new Channel().GetTransparentProxy());
+                object result = method.Invoke(Activator.CreateInstance(serviceType), args);
+                WebHeaderCollection headers = WebOperationContext.Current.OutgoingResponse.Headers;
+                foreach (string name in headers)
+                {
+                    context.Response.AppendHeader(name, headers[name]);
+                }
+
+                context.Response.ContentType = "application/json";
+                new DataContractJsonSerializer(method.ReturnType).WriteObject(context.Response.OutputStream, result);
+                return;
+            }
+
+            context.Response.StatusCode = 404;
+        }
+
+        /// <summary>
+        /// The OperationContext's channel: it answers every call with nothing.
+        /// </summary>
+        private class Channel : RealProxy
+        {
+            public Channel() : base(typeof(IContextChannel))
+            {
+            }
+
+            public override IMessage Invoke(IMessage msg) => new ReturnMessage(null, null, 0, null, (IMethodCallMessage)msg);
+        }
+    }
+}
