@@ -23,6 +23,6 @@ http {
 CONF
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:$FCGI_PORT & fcgi=$!
 nginx -p "$run" -c "$run/nginx.conf" & web=$!
-trap 'kill $fcgi $web 2>/dev/null; rm -rf "$run"' EXIT
+trap 'kill $fcgi $web 2>/dev/null; wait; rm -rf "$run"' EXIT
 trap exit INT TERM
 wait -n
