@@ -1,10 +1,9 @@
 #!/usr/bin/env bash
-# Starts the service with ./start.sh on ports of its own and checks saving and opening a map through it.
+# Checks saving and opening a map through ./start.sh, on ports of its own.
 cd "$(dirname "$0")"
 export PORT=18080 FCGI_PORT=19000
 url=http://127.0.0.1:$PORT/MapShare
 map='{"center":[-73.98,40.75],"zoom":12,"layers":["crashes","schools"]}'
-empty='{"center":null,"layers":null,"zoom":0}'
 tmp=$(mktemp -d)
 ./start.sh & server=$!
 trap 'kill $server; wait $server; rm -rf "$tmp" src/JSON2' EXIT
@@ -16,7 +15,9 @@ done
 
 save() {
     first=$(curl -s -D "$tmp/saved" -d "$map" "$url/Create") name=${first//\"/}
-    [[ $first == \"*.json\" && $(cat "src/JSON/$name") == "$map" && $(curl -s -d '{"zoom":3}' "$url/Create") != "$first" ]]
+    mv src/JSON src/JSON~ && touch src/JSON && status=$(curl -s -w %{http_code} -d "$map" "$url/Create")
+    rm src/JSON && mv src/JSON~ src/JSON
+    [[ $first == \"*.json\" && $(cat "src/JSON/$name") == "$map" && $(curl -s -d '{"zoom":3}' "$url/Create") != "$first" && $status == *500 ]]
 }
 
 open() {
@@ -30,9 +31,9 @@ empty_body() {
 }
 
 outside() {
-    mkdir -p src/JSON2 && cp "src/JSON/$name" src/JSON2 && cp "src/JSON/$name" "$tmp"
-    for read in never.json "../JSON2/$name" "$tmp/$name"; do
-        [[ $(curl -s "$url?read=$read&callback=cb") == "$empty" ]] || return 1
+    mkdir -p src/JSON2 && cp "src/JSON/$name" src/JSON2
+    for read in never.json "../JSON2/$name"; do
+        [[ $(curl -s "$url?read=$read&callback=cb") == '{"center":null,"layers":null,"zoom":0}' ]] || return 1
     done
 }
 

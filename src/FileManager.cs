@@ -6,7 +6,7 @@ using System.Runtime.Serialization.Json;
 namespace FileManager
 {
     /// <summary>
-    /// The view of a map that a user shares: center (x then y), zoom and the ids of the layers shown.
+    /// The view of a map that a user shares: its center, zoom and the ids of the layers shown.
     /// </summary>
     [DataContract]
     public class MapObject

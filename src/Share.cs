@@ -84,7 +84,8 @@ namespace VisionZeroRest
             }
             catch (Exception ex)
             {
-                // The exception message goes back as if it were a file name.
+                // The exception message goes back with an error status.
+                response.StatusCode = System.Net.HttpStatusCode.InternalServerError;
                 return ex.Message;
             }
         }

@@ -1,7 +1,6 @@
-// Stand-in for System.ServiceModel.Activation.ServiceRoute, which Mono lacks: it does the web HTTP
-// dispatch that WCF does for the service's [WebInvoke] methods. The factory is not used.
+// Stand-in for ServiceRoute, which Mono lacks: it calls the service's [WebInvoke] methods as WCF would.
+// The factory is not used; Mono leaves an unset status 0.
 using System.IO;
-using System.Net;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -15,13 +14,11 @@ namespace System.ServiceModel.Activation
 {
     public class ServiceRoute : Route, IRouteHandler, IHttpHandler
     {
-        private readonly string routePrefix;
         private readonly Type serviceType;
 
         public ServiceRoute(string routePrefix, ServiceHostFactoryBase serviceHostFactory, Type serviceType)
             : base(routePrefix + "/{*rest}", null)
         {
-            this.routePrefix = routePrefix;
             this.serviceType = serviceType;
             RouteHandler = this;
         }
@@ -32,7 +29,7 @@ namespace System.ServiceModel.Activation
 
         public void ProcessRequest(HttpContext context)
         {
-            string rest = context.Request.AppRelativeCurrentExecutionFilePath.Substring(2 + routePrefix.Length).Trim('/');
+            string rest = Convert.ToString(context.Request.RequestContext.RouteData.Values["rest"]).Trim('/');
             foreach (MethodInfo method in serviceType.GetMethods())
             {
                 WebInvokeAttribute invoke = method.GetCustomAttribute<WebInvokeAttribute>();
@@ -52,10 +49,11 @@ namespace System.ServiceModel.Activation
 
                 OperationContext.Current = new OperationContext((IContextChannel)new Channel().GetTransparentProxy());
                 object result = method.Invoke(Activator.CreateInstance(serviceType), args);
-                WebHeaderCollection headers = WebOperationContext.Current.OutgoingResponse.Headers;
-                foreach (string name in headers)
+                OutgoingWebResponseContext response = WebOperationContext.Current.OutgoingResponse;
+                context.Response.StatusCode = response.StatusCode == 0 ? 200 : (int)response.StatusCode;
+                foreach (string name in response.Headers)
                 {
-                    context.Response.AppendHeader(name, headers[name]);
+                    context.Response.AppendHeader(name, response.Headers[name]);
                 }
 
                 context.Response.ContentType = "application/json";
@@ -66,9 +64,7 @@ namespace System.ServiceModel.Activation
             context.Response.StatusCode = 404;
         }
 
-        /// <summary>
-        /// The OperationContext's channel: it answers every call with nothing.
-        /// </summary>
+        // The OperationContext's channel: it answers every call with nothing.
         private class Channel : RealProxy
         {
             public Channel() : base(typeof(IContextChannel))
