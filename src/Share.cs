@@ -42,8 +42,7 @@ namespace VisionZeroRest
                     return new MapObject();
                 }
 
-                MapObject mobj = FileManager.FileManager.ReadJsonFile(JsonFileName, jsonFolder);
-                return mobj;
+                return FileManager.FileManager.ReadJsonFile(JsonFileName, jsonFolder);
             }
             catch
             {
